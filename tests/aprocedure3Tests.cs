@@ -84,4 +84,19 @@ public class aprocedure3Tests
 		new prcdebugfilex().execute("Test", "two");
 		Assert.Collection(File.ReadAllLines("debugfilex.log"), l => Assert.EndsWith(" Test one", l), l => Assert.EndsWith(" Test two", l));
 	}
+
+	[Fact]
+	public void PrcDebugFileXSubmitReportsAnErrorAndKeepsTheProcess()
+	{
+		NewDatabase(false);
+		Config.ConfigFileName = "app.config";
+		Directory.CreateDirectory("debugfilex.log");
+		StringWriter error = new StringWriter();
+		Console.SetError(error);
+		new prcdebugfilex().executeSubmit("Test", "one");
+		Stopwatch watch = Stopwatch.StartNew();
+		while ( !error.ToString().StartsWith("Design: ") && watch.Elapsed.TotalSeconds < 30 )
+			Thread.Sleep(50);
+		Assert.StartsWith("Design: ", error.ToString());
+	}
 }

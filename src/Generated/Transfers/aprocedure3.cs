@@ -436,7 +436,6 @@ namespace GeneXus.Programs
 			catch (Exception e)
 			{
 				GXUtil.SaveToEventLog("Design", e);
-				throw;
 			}
 		}
 
