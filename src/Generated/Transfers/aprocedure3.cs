@@ -135,7 +135,7 @@ namespace GeneXus.Programs
 					n103FECabEstadoFactura = false;
 					A344FEFinInterfase = "S";
 					n344FEFinInterfase = false;
-					new prcdebugfilex(context ).execute(  AV19Pgmname,  StringUtil.Str( (decimal)(AV13dif), 3, 0)+" "+StringUtil.Str( (decimal)(A3FECabId), 15, 0));
+					new prcdebugfilex(context ).execute(  AV19Pgmname,  StringUtil.Str( AV13dif, 3, 0)+" "+StringUtil.Str( A3FECabId, 15, 0));
 				}
 				/* Using cursor P00CZ4 */
 				pr_default.execute(2, new Object[] {n103FECabEstadoFactura, A103FECabEstadoFactura, n50FETOTCantLinDet, A50FETOTCantLinDet, n513FEFacturaEnUso, A513FEFacturaEnUso, n344FEFinInterfase, A344FEFinInterfase, A1EmpresaId, A2FEFechaAlta, A3FECabId});
@@ -441,7 +441,7 @@ namespace GeneXus.Programs
 
 		void executePrivate( )
 		{
-			args = new Object[] {(Object)(AV2progName), (Object)(AV3Text) };
+			args = new Object[] {AV2progName, AV3Text };
 			ClassLoader.Execute("aprcdebugfilex","GeneXus.Programs.aprcdebugfilex", new Object[] {context }, "execute", args);
 			/* Exiting... */
 			cleanup();
