@@ -203,7 +203,6 @@ namespace GeneXus.Programs
 					}
 				}
 			);
-			AV19Pgmname = "AProcedure3";
 			/* GeneXus formulas. */
 			AV19Pgmname = "AProcedure3";
 			context.Gx_err = 0;
